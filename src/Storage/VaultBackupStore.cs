@@ -50,7 +50,7 @@ public static class VaultBackupStore
                     string name = Path.GetFileName(existingPath);
                     if (name.StartsWith(backupPrefix, StringComparison.OrdinalIgnoreCase) &&
                         BigInteger.TryParse(
-                            name.AsSpan(backupPrefix.Length), NumberStyles.None,
+                            name.Substring(backupPrefix.Length), NumberStyles.None,
                             CultureInfo.InvariantCulture, out BigInteger existingSequence) &&
                         existingSequence > nextSequence)
                         nextSequence = existingSequence;
