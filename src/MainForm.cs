@@ -4,6 +4,7 @@
  * time, sets LockRequested and closes, so Program asks for the password again; on any close the
  * filters and this window's clipboard value are cleared.
  */
+using BrariZa.Dialogs;
 using BrariZa.Models;
 using BrariZa.Services;
 
@@ -11,11 +12,23 @@ namespace BrariZa;
 
 public sealed class MainForm : Form
 {
+    // The sort labels follow RecordQuery's sort codes, so a label's index is its code.
+    private static readonly string[] LoginSorts = ["Use count", "Last used", "Name", "Newest created", "Oldest created"];
     private readonly Vault _vault;
     private readonly string _path;
     private string _password;
     private readonly VaultRevisionConflictDetector _detector;
     private readonly SessionLockMonitor _lockMonitor;
+    private readonly RecordFilters _loginFilters;
+    private readonly DataGridView _loginGrid = CreateGrid(
+        ("DisplayName", "Display Name", true), ("Category", "Category", true), ("Url", "URL", true),
+        ("Username", "Username", true), ("PreferredBrowser", "Browser", false), ("Note", "Note", true),
+        ("DateCreated", "Created", false), ("DateModified", "Modified", false), ("LastUsed", "Last Used", false),
+        ("UseCount", "Use Count", false));
+    /// <summary>
+    /// A copy of the login taken when a grid cell edit begins, so a failed save can restore it.
+    /// </summary>
+    private LoginEntry? _loginBeforeEdit;
 
     public bool LockRequested { get; private set; }
 
@@ -29,6 +42,23 @@ public sealed class MainForm : Form
         Size = new Size(1100, 650);
         StartPosition = FormStartPosition.CenterScreen;
 
+        _loginFilters = new RecordFilters(LoginSorts, RefreshLogins);
+        var tabs = new TabControl { Dock = DockStyle.Fill };
+        tabs.TabPages.Add(CreateTab("Logins", _loginFilters, _loginGrid, EditLogin,
+            ("Add", AddLogin), ("Edit", EditLogin), ("Delete", DeleteLogin)));
+        Controls.Add(tabs);
+        _loginGrid.CellBeginEdit += (_, e) =>
+            _loginBeforeEdit = LoginPersistence.CloneLogin((LoginEntry)_loginGrid.Rows[e.RowIndex].DataBoundItem);
+        _loginGrid.CellValueChanged += (_, e) =>
+        {
+            if (_loginBeforeEdit is not { } original) return;
+            _loginBeforeEdit = null;
+            LoginPersistence.SaveGridEdit((LoginEntry)_loginGrid.Rows[e.RowIndex].DataBoundItem, original, Save);
+            // The grid cannot be rebound while it is still ending the edit.
+            BeginInvoke(new Action(RefreshAll));
+        };
+        _loginGrid.CellEndEdit += (_, _) => _loginBeforeEdit = null;
+
         var menu = new MenuStrip();
         var file = new ToolStripMenuItem("&File");
         file.DropDownItems.Add(new ToolStripMenuItem("&Lock", null, (_, _) => LockSession()));
@@ -39,7 +69,110 @@ public sealed class MainForm : Form
 
         _lockMonitor = new SessionLockMonitor(
             vault.AutoLockMinutes is { } minutes ? TimeSpan.FromMinutes(minutes) : null, LockSession);
+        RefreshAll();
     }
+
+    private static DataGridView CreateGrid(params (string Property, string Header, bool Editable)[] columns)
+    {
+        var grid = new DataGridView
+        {
+            Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false,
+            AllowUserToDeleteRows = false, MultiSelect = false, RowHeadersVisible = false,
+            SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
+        };
+        foreach (var (property, header, editable) in columns)
+            grid.Columns.Add(new DataGridViewTextBoxColumn
+            {
+                DataPropertyName = property, HeaderText = header, ReadOnly = !editable
+            });
+        return grid;
+    }
+
+    /// <summary>
+    /// Lays out a tab of the filter bar, a row of buttons and the grid. A double-click or Enter on
+    /// the grid runs the edit action.
+    /// </summary>
+    private static TabPage CreateTab(string title, RecordFilters filters, DataGridView grid, Action edit,
+        params (string Text, Action Click)[] actions)
+    {
+        var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill };
+        foreach (var (text, click) in actions)
+        {
+            var button = new Button { Text = text, AutoSize = true };
+            button.Click += (_, _) => click();
+            buttons.Controls.Add(button);
+        }
+        grid.CellDoubleClick += (_, e) => { if (e.RowIndex >= 0) edit(); };
+        grid.KeyDown += (_, e) =>
+        {
+            if (e.KeyCode != Keys.Enter) return;
+            e.Handled = true;
+            edit();
+        };
+        var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, RowCount = 3 };
+        layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+        layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+        layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+        layout.Controls.Add(filters, 0, 0);
+        layout.Controls.Add(buttons, 0, 1);
+        layout.Controls.Add(grid, 0, 2);
+        var page = new TabPage(title);
+        page.Controls.Add(layout);
+        return page;
+    }
+
+    private LoginEntry? SelectedLogin => _loginGrid.CurrentRow?.DataBoundItem as LoginEntry;
+
+    private void RefreshLogins() =>
+        _loginGrid.DataSource = RecordQuery.Logins(
+            _vault.Logins, _loginFilters.Category, _loginFilters.Search, _loginFilters.Sort);
+
+    /// <summary>
+    /// Follows any change to the vault: the category filters take the current names, then the
+    /// grids are queried again.
+    /// </summary>
+    private void RefreshAll()
+    {
+        _loginFilters.UpdateCategories(CategoryService.Names(_vault, CategoryDomain.Logins));
+        RefreshLogins();
+    }
+
+    private void AddLogin()
+    {
+        var login = new LoginEntry
+        {
+            Id = Guid.NewGuid(), Category = CategoryService.Unspecified, PreferredBrowser = LoginDialog.Browsers[0]
+        };
+        using var dialog = new LoginDialog("Add Login", login, CategoryService.Names(_vault, CategoryDomain.Logins));
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        dialog.ApplyTo(login);
+        login.DateCreated = login.DateModified = DateTime.Now;
+        LoginPersistence.Add(_vault, login, Save);
+        RefreshAll();
+    }
+
+    private void EditLogin()
+    {
+        if (SelectedLogin is not { } login) return;
+        using var dialog = new LoginDialog("Edit Login", login, CategoryService.Names(_vault, CategoryDomain.Logins));
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        var original = LoginPersistence.CloneLogin(login);
+        dialog.ApplyTo(login);
+        login.DateModified = DateTime.Now;
+        LoginPersistence.SaveEdit(login, original, Save);
+        RefreshAll();
+    }
+
+    private void DeleteLogin()
+    {
+        if (SelectedLogin is not { } login || !Confirm($"Delete the login \"{login.DisplayName}\"?")) return;
+        LoginPersistence.Delete(_vault, login, Save);
+        RefreshAll();
+    }
+
+    private bool Confirm(string question) =>
+        MessageBox.Show(this, question, "Security", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 
     /// <summary>
     /// Writes the vault under the session's password, refusing when the file was changed
@@ -75,6 +208,7 @@ public sealed class MainForm : Form
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
         _lockMonitor.Dispose();
+        _loginFilters.ClearSensitiveValues();
         base.OnFormClosed(e);
     }
 }

@@ -60,6 +60,22 @@ public class FieldDialog : Form
         return control;
     }
 
+    /// <summary>
+    /// An editable list of the given categories that shows the entry's current one.
+    /// </summary>
+    protected static ComboBox CategoryBox(string[] categories, string category)
+    {
+        var box = new ComboBox { Width = 300, DropDownStyle = ComboBoxStyle.DropDown };
+        box.Items.AddRange(categories);
+        box.Text = category;
+        return box;
+    }
+
+    protected static TextBox NoteBox(string note) => new()
+    {
+        Width = 300, Height = 100, Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical, Text = note
+    };
+
     protected virtual string? ValidationError() => null;
 
     protected override void OnLoad(EventArgs e)
