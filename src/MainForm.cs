@@ -19,6 +19,9 @@ public sealed class MainForm : Form
     private string _password;
     private readonly VaultRevisionConflictDetector _detector;
     private readonly SessionLockMonitor _lockMonitor;
+    private readonly BrowserLauncher _launcher = new();
+    private readonly ClipboardLifecycle _clipboard = new(new WindowsClipboardAccess());
+    private readonly System.Windows.Forms.Timer _clipboardTimer = new() { Interval = 1000 };
     private readonly RecordFilters _loginFilters;
     private readonly DataGridView _loginGrid = CreateGrid(
         ("DisplayName", "Display Name", true), ("Category", "Category", true), ("Url", "URL", true),
@@ -45,7 +48,9 @@ public sealed class MainForm : Form
         _loginFilters = new RecordFilters(LoginSorts, RefreshLogins);
         var tabs = new TabControl { Dock = DockStyle.Fill };
         tabs.TabPages.Add(CreateTab("Logins", _loginFilters, _loginGrid, EditLogin,
-            ("Add", AddLogin), ("Edit", EditLogin), ("Delete", DeleteLogin)));
+            ("Add", AddLogin), ("Edit", EditLogin), ("Delete", DeleteLogin), ("Launch", LaunchLogin),
+            ("Copy Username", () => CopyFromLogin(login => login.Username)),
+            ("Copy Password", () => CopyFromLogin(login => login.Password))));
         Controls.Add(tabs);
         _loginGrid.CellBeginEdit += (_, e) =>
             _loginBeforeEdit = LoginPersistence.CloneLogin((LoginEntry)_loginGrid.Rows[e.RowIndex].DataBoundItem);
@@ -67,6 +72,15 @@ public sealed class MainForm : Form
         Controls.Add(menu);
         MainMenuStrip = menu;
 
+        _clipboard.Configure(TimeSpan.FromSeconds(vault.ClipboardClearSeconds));
+        _clipboardTimer.Tick += (_, _) =>
+        {
+            // The timer waits while a failure is shown, so only one message is open at a time.
+            _clipboardTimer.Stop();
+            ShowIfUnavailable(_clipboard.TryClearExpired());
+            if (Visible) _clipboardTimer.Start();
+        };
+        _clipboardTimer.Start();
         _lockMonitor = new SessionLockMonitor(
             vault.AutoLockMinutes is { } minutes ? TimeSpan.FromMinutes(minutes) : null, LockSession);
         RefreshAll();
@@ -171,6 +185,37 @@ public sealed class MainForm : Form
         RefreshAll();
     }
 
+    private void LaunchLogin()
+    {
+        if (SelectedLogin is not { } login) return;
+        if (!BrowserLauncher.TryNormalizeUrl(login.Url, out string url))
+        {
+            ShowError("This login has no usable web address.");
+            return;
+        }
+        try
+        {
+            LoginLaunchWorkflow.LaunchAndRecordUse(login, () => _launcher.Launch(url, login.PreferredBrowser), Save);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "Launch Failed");
+        }
+        RefreshLogins();
+    }
+
+    private void CopyFromLogin(Func<LoginEntry, string> value)
+    {
+        if (SelectedLogin is { } login && !_clipboard.TryCopy(value(login)))
+            ShowError("The value could not be copied to the clipboard.");
+    }
+
+    private void ShowIfUnavailable(ClipboardClearResult result)
+    {
+        if (result == ClipboardClearResult.Unavailable)
+            ShowError("The clipboard could not be cleared. Clear it yourself if it holds a password.");
+    }
+
     private bool Confirm(string question) =>
         MessageBox.Show(this, question, "Security", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 
@@ -202,12 +247,18 @@ public sealed class MainForm : Form
         LockRequested = true;
         // The monitor is disposed at once, so the input message that triggered the lock is consumed.
         _lockMonitor.Dispose();
+        // Dialogs still open, such as a login being edited, are cancelled first, so nothing of the
+        // session stays on screen.
+        foreach (var form in Application.OpenForms.Cast<Form>().Where(form => form != this).ToArray())
+            form.Close();
         Close();
     }
 
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
         _lockMonitor.Dispose();
+        _clipboardTimer.Dispose();
+        ShowIfUnavailable(_clipboard.TryClearOwnedValue());
         _loginFilters.ClearSensitiveValues();
         base.OnFormClosed(e);
     }
