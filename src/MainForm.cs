@@ -14,6 +14,7 @@ public sealed class MainForm : Form
 {
     // The sort labels follow RecordQuery's sort codes, so a label's index is its code.
     private static readonly string[] LoginSorts = ["Use count", "Last used", "Name", "Newest created", "Oldest created"];
+    private static readonly string[] SecureInfoSorts = ["Topic", "Category", "Newest modified", "Oldest modified"];
     private readonly Vault _vault;
     private readonly string _path;
     private string _password;
@@ -28,10 +29,10 @@ public sealed class MainForm : Form
         ("Username", "Username", true), ("PreferredBrowser", "Browser", false), ("Note", "Note", true),
         ("DateCreated", "Created", false), ("DateModified", "Modified", false), ("LastUsed", "Last Used", false),
         ("UseCount", "Use Count", false));
-    /// <summary>
-    /// A copy of the login taken when a grid cell edit begins, so a failed save can restore it.
-    /// </summary>
-    private LoginEntry? _loginBeforeEdit;
+    private readonly RecordFilters _secureFilters;
+    private readonly DataGridView _secureGrid = CreateGrid(
+        ("Topic", "Topic", true), ("Category", "Category", true), ("Note", "Note", true),
+        ("DateModified", "Modified", false));
 
     public bool LockRequested { get; private set; }
 
@@ -46,23 +47,17 @@ public sealed class MainForm : Form
         StartPosition = FormStartPosition.CenterScreen;
 
         _loginFilters = new RecordFilters(LoginSorts, RefreshLogins);
+        _secureFilters = new RecordFilters(SecureInfoSorts, RefreshSecureInfo);
         var tabs = new TabControl { Dock = DockStyle.Fill };
         tabs.TabPages.Add(CreateTab("Logins", _loginFilters, _loginGrid, EditLogin,
             ("Add", AddLogin), ("Edit", EditLogin), ("Delete", DeleteLogin), ("Launch", LaunchLogin),
             ("Copy Username", () => CopyFromLogin(login => login.Username)),
             ("Copy Password", () => CopyFromLogin(login => login.Password))));
+        tabs.TabPages.Add(CreateTab("Secure Information", _secureFilters, _secureGrid, EditSecureInfo,
+            ("Add", AddSecureInfo), ("Edit", EditSecureInfo), ("Delete", DeleteSecureInfo)));
         Controls.Add(tabs);
-        _loginGrid.CellBeginEdit += (_, e) =>
-            _loginBeforeEdit = LoginPersistence.CloneLogin((LoginEntry)_loginGrid.Rows[e.RowIndex].DataBoundItem);
-        _loginGrid.CellValueChanged += (_, e) =>
-        {
-            if (_loginBeforeEdit is not { } original) return;
-            _loginBeforeEdit = null;
-            LoginPersistence.SaveGridEdit((LoginEntry)_loginGrid.Rows[e.RowIndex].DataBoundItem, original, Save);
-            // The grid cannot be rebound while it is still ending the edit.
-            BeginInvoke(new Action(RefreshAll));
-        };
-        _loginGrid.CellEndEdit += (_, _) => _loginBeforeEdit = null;
+        SaveCellEdits<LoginEntry>(_loginGrid, LoginPersistence.CloneLogin, LoginPersistence.SaveGridEdit);
+        SaveCellEdits<SecureInfoEntry>(_secureGrid, SecureInfoPersistence.Clone, SecureInfoPersistence.SaveGridEdit);
 
         var menu = new MenuStrip();
         var file = new ToolStripMenuItem("&File");
@@ -117,7 +112,14 @@ public sealed class MainForm : Form
             button.Click += (_, _) => click();
             buttons.Controls.Add(button);
         }
-        grid.CellDoubleClick += (_, e) => { if (e.RowIndex >= 0) edit(); };
+        grid.CellDoubleClick += (_, e) =>
+        {
+            if (e.RowIndex < 0) return;
+            // A double-click can also start a cell edit, which is dropped so that it does not
+            // write its old value over the dialog's.
+            grid.CancelEdit();
+            edit();
+        };
         grid.KeyDown += (_, e) =>
         {
             if (e.KeyCode != Keys.Enter) return;
@@ -136,11 +138,36 @@ public sealed class MainForm : Form
         return page;
     }
 
+    /// <summary>
+    /// Saves a grid cell edit through the given SaveGridEdit, with a copy of the entry taken when
+    /// the edit began, so a failed save restores it.
+    /// </summary>
+    private void SaveCellEdits<T>(DataGridView grid, Func<T, T> clone, Func<T, T, Func<bool>, bool> saveGridEdit)
+        where T : class
+    {
+        T? original = null;
+        grid.CellBeginEdit += (_, e) => original = clone((T)grid.Rows[e.RowIndex].DataBoundItem);
+        grid.CellValueChanged += (_, e) =>
+        {
+            if (original is null) return;
+            saveGridEdit((T)grid.Rows[e.RowIndex].DataBoundItem, original, Save);
+            original = null;
+            // The grid cannot be rebound while it is still ending the edit.
+            BeginInvoke(new Action(RefreshAll));
+        };
+        grid.CellEndEdit += (_, _) => original = null;
+    }
+
     private LoginEntry? SelectedLogin => _loginGrid.CurrentRow?.DataBoundItem as LoginEntry;
+    private SecureInfoEntry? SelectedSecureInfo => _secureGrid.CurrentRow?.DataBoundItem as SecureInfoEntry;
 
     private void RefreshLogins() =>
         _loginGrid.DataSource = RecordQuery.Logins(
             _vault.Logins, _loginFilters.Category, _loginFilters.Search, _loginFilters.Sort);
+
+    private void RefreshSecureInfo() =>
+        _secureGrid.DataSource = RecordQuery.SecureInfo(
+            _vault.SecureInfo, _secureFilters.Category, _secureFilters.Search, _secureFilters.Sort);
 
     /// <summary>
     /// Follows any change to the vault: the category filters take the current names, then the
@@ -149,7 +176,9 @@ public sealed class MainForm : Form
     private void RefreshAll()
     {
         _loginFilters.UpdateCategories(CategoryService.Names(_vault, CategoryDomain.Logins));
+        _secureFilters.UpdateCategories(CategoryService.Names(_vault, CategoryDomain.SecureInformation));
         RefreshLogins();
+        RefreshSecureInfo();
     }
 
     private void AddLogin()
@@ -182,6 +211,37 @@ public sealed class MainForm : Form
     {
         if (SelectedLogin is not { } login || !Confirm($"Delete the login \"{login.DisplayName}\"?")) return;
         LoginPersistence.Delete(_vault, login, Save);
+        RefreshAll();
+    }
+
+    private void AddSecureInfo()
+    {
+        var entry = new SecureInfoEntry { Id = Guid.NewGuid(), Category = CategoryService.Unspecified };
+        using var dialog = new SecureInfoDialog("Add Secure Information", entry,
+            CategoryService.Names(_vault, CategoryDomain.SecureInformation));
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        dialog.ApplyTo(entry);
+        entry.DateModified = DateTime.Now;
+        SecureInfoPersistence.Add(_vault, entry, Save);
+        RefreshAll();
+    }
+
+    private void EditSecureInfo()
+    {
+        if (SelectedSecureInfo is not { } entry) return;
+        using var dialog = new SecureInfoDialog("Edit Secure Information", entry,
+            CategoryService.Names(_vault, CategoryDomain.SecureInformation));
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        var draft = new SecureInfoEntry();
+        dialog.ApplyTo(draft);
+        SecureInfoPersistence.Edit(entry, draft, Save);
+        RefreshAll();
+    }
+
+    private void DeleteSecureInfo()
+    {
+        if (SelectedSecureInfo is not { } entry || !Confirm($"Delete the secure information \"{entry.Topic}\"?")) return;
+        SecureInfoPersistence.Delete(_vault, entry, Save);
         RefreshAll();
     }
 
@@ -260,6 +320,7 @@ public sealed class MainForm : Form
         _clipboardTimer.Dispose();
         ShowIfUnavailable(_clipboard.TryClearOwnedValue());
         _loginFilters.ClearSensitiveValues();
+        _secureFilters.ClearSensitiveValues();
         base.OnFormClosed(e);
     }
 }
