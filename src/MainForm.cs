@@ -52,9 +52,11 @@ public sealed class MainForm : Form
         tabs.TabPages.Add(CreateTab("Logins", _loginFilters, _loginGrid, EditLogin,
             ("Add", AddLogin), ("Edit", EditLogin), ("Delete", DeleteLogin), ("Launch", LaunchLogin),
             ("Copy Username", () => CopyFromLogin(login => login.Username)),
-            ("Copy Password", () => CopyFromLogin(login => login.Password))));
+            ("Copy Password", () => CopyFromLogin(login => login.Password)),
+            ("Categories...", () => ManageCategories("Login Categories", CategoryDomain.Logins))));
         tabs.TabPages.Add(CreateTab("Secure Information", _secureFilters, _secureGrid, EditSecureInfo,
-            ("Add", AddSecureInfo), ("Edit", EditSecureInfo), ("Delete", DeleteSecureInfo)));
+            ("Add", AddSecureInfo), ("Edit", EditSecureInfo), ("Delete", DeleteSecureInfo),
+            ("Categories...", () => ManageCategories("Secure Information Categories", CategoryDomain.SecureInformation))));
         Controls.Add(tabs);
         SaveCellEdits<LoginEntry>(_loginGrid, LoginPersistence.CloneLogin, LoginPersistence.SaveGridEdit);
         SaveCellEdits<SecureInfoEntry>(_secureGrid, SecureInfoPersistence.Clone, SecureInfoPersistence.SaveGridEdit);
@@ -242,6 +244,13 @@ public sealed class MainForm : Form
     {
         if (SelectedSecureInfo is not { } entry || !Confirm($"Delete the secure information \"{entry.Topic}\"?")) return;
         SecureInfoPersistence.Delete(_vault, entry, Save);
+        RefreshAll();
+    }
+
+    private void ManageCategories(string title, CategoryDomain domain)
+    {
+        using (var dialog = new CategoryDialog(title, _path, _vault, _password, domain, _detector))
+            dialog.ShowDialog(this);
         RefreshAll();
     }
 
