@@ -7,6 +7,7 @@
 using BrariZa.Dialogs;
 using BrariZa.Models;
 using BrariZa.Services;
+using BrariZa.Storage;
 
 namespace BrariZa;
 
@@ -63,6 +64,14 @@ public sealed class MainForm : Form
 
         var menu = new MenuStrip();
         var file = new ToolStripMenuItem("&File");
+        file.DropDownItems.Add(new ToolStripMenuItem("&Import RoboForm CSV...", null, (_, _) => ImportRoboForm()));
+        file.DropDownItems.Add(new ToolStripMenuItem("&Export Logins CSV...", null,
+            (_, _) => ExportCsv(CsvExportType.Logins, "logins.csv")));
+        file.DropDownItems.Add(new ToolStripMenuItem("Export &Secure Information CSV...", null,
+            (_, _) => ExportCsv(CsvExportType.SecureInformation, "secure-information.csv")));
+        file.DropDownItems.Add(new ToolStripMenuItem("&Back Up Vault", null, (_, _) => BackUpVault()));
+        file.DropDownItems.Add(new ToolStripMenuItem("&Change Master Password...", null, (_, _) => ChangeMasterPassword()));
+        file.DropDownItems.Add(new ToolStripSeparator());
         file.DropDownItems.Add(new ToolStripMenuItem("&Lock", null, (_, _) => LockSession()));
         file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, (_, _) => Close()));
         menu.Items.Add(file);
@@ -252,6 +261,88 @@ public sealed class MainForm : Form
         using (var dialog = new CategoryDialog(title, _path, _vault, _password, domain, _detector))
             dialog.ShowDialog(this);
         RefreshAll();
+    }
+
+    private void ImportRoboForm()
+    {
+        using var open = new OpenFileDialog
+        {
+            Title = "Import RoboForm CSV", Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*"
+        };
+        if (open.ShowDialog(this) != DialogResult.OK) return;
+        RoboFormImportPreview preview;
+        try
+        {
+            preview = RoboFormImportService.PreviewFile(open.FileName);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "Import Failed");
+            return;
+        }
+        string skipped = preview.SkippedRows.Count == 0 ? string.Empty
+            : "\n\nRows skipped for having neither a name nor a URL: " + string.Join(", ", preview.SkippedRows) + ".";
+        if (preview.Candidates.Count == 0)
+        {
+            MessageBox.Show(this, "The file holds no logins to import." + skipped, "Import",
+                MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return;
+        }
+        if (!Confirm($"Import {preview.Candidates.Count} logins?{skipped}")) return;
+        RoboFormImportService.Commit(_vault, preview, Save);
+        RefreshAll();
+    }
+
+    private void ExportCsv(CsvExportType type, string fileName)
+    {
+        using var saveFile = new SaveFileDialog
+        {
+            Title = "Export CSV", FileName = fileName, Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*"
+        };
+        if (saveFile.ShowDialog(this) != DialogResult.OK ||
+            MessageBox.Show(this, "The exported file is not encrypted: anyone who can read it sees every value in it, " +
+                "passwords included. Export anyway?", "Export", MessageBoxButtons.OKCancel,
+                MessageBoxIcon.Warning) != DialogResult.OK)
+            return;
+        try
+        {
+            CsvExportService.Export(saveFile.FileName, type, _vault);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "Export Failed");
+        }
+    }
+
+    private void BackUpVault()
+    {
+        try
+        {
+            string backup = VaultBackupStore.Create(_path);
+            MessageBox.Show(this, "The vault was backed up to " + backup, "Back Up Vault",
+                MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "Backup Failed");
+        }
+    }
+
+    private void ChangeMasterPassword()
+    {
+        using var dialog = new ChangeMasterPasswordDialog();
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        try
+        {
+            MasterPasswordService.Change(_path, _vault, dialog.CurrentPassword, dialog.NewPassword, _detector);
+            _password = dialog.NewPassword;
+            MessageBox.Show(this, "The master password was changed.", "Change Master Password",
+                MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "Change Failed");
+        }
     }
 
     private void LaunchLogin()
