@@ -71,10 +71,14 @@ public sealed class MainForm : Form
             (_, _) => ExportCsv(CsvExportType.SecureInformation, "secure-information.csv")));
         file.DropDownItems.Add(new ToolStripMenuItem("&Back Up Vault", null, (_, _) => BackUpVault()));
         file.DropDownItems.Add(new ToolStripMenuItem("&Change Master Password...", null, (_, _) => ChangeMasterPassword()));
+        file.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, (_, _) => ShowOptions()));
         file.DropDownItems.Add(new ToolStripSeparator());
         file.DropDownItems.Add(new ToolStripMenuItem("&Lock", null, (_, _) => LockSession()));
         file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, (_, _) => Close()));
         menu.Items.Add(file);
+        var help = new ToolStripMenuItem("&Help");
+        help.DropDownItems.Add(new ToolStripMenuItem("&User Guide", null, (_, _) => OpenUserGuide()));
+        menu.Items.Add(help);
         Controls.Add(menu);
         MainMenuStrip = menu;
 
@@ -87,10 +91,12 @@ public sealed class MainForm : Form
             if (Visible) _clipboardTimer.Start();
         };
         _clipboardTimer.Start();
-        _lockMonitor = new SessionLockMonitor(
-            vault.AutoLockMinutes is { } minutes ? TimeSpan.FromMinutes(minutes) : null, LockSession);
+        _lockMonitor = new SessionLockMonitor(AutoLockTimeout, LockSession);
         RefreshAll();
     }
+
+    private TimeSpan? AutoLockTimeout =>
+        _vault.AutoLockMinutes is { } minutes ? TimeSpan.FromMinutes(minutes) : null;
 
     private static DataGridView CreateGrid(params (string Property, string Header, bool Editable)[] columns)
     {
@@ -345,6 +351,34 @@ public sealed class MainForm : Form
         }
     }
 
+    private void ShowOptions()
+    {
+        using var dialog = new OptionsDialog(_vault.AutoLockMinutes, _vault.ClipboardClearSeconds);
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        var (minutes, seconds) = (_vault.AutoLockMinutes, _vault.ClipboardClearSeconds);
+        _vault.AutoLockMinutes = dialog.AutoLockMinutes;
+        _vault.ClipboardClearSeconds = dialog.ClipboardClearSeconds;
+        if (!Save())
+        {
+            (_vault.AutoLockMinutes, _vault.ClipboardClearSeconds) = (minutes, seconds);
+            return;
+        }
+        _lockMonitor.Configure(AutoLockTimeout);
+        _clipboard.Configure(TimeSpan.FromSeconds(_vault.ClipboardClearSeconds));
+    }
+
+    private void OpenUserGuide()
+    {
+        try
+        {
+            new UserGuideLauncher().Open();
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex.Message, "User Guide");
+        }
+    }
+
     private void LaunchLogin()
     {
         if (SelectedLogin is not { } login) return;
@@ -407,11 +441,23 @@ public sealed class MainForm : Form
         LockRequested = true;
         // The monitor is disposed at once, so the input message that triggered the lock is consumed.
         _lockMonitor.Dispose();
+        var dialogs = Application.OpenForms.Cast<Form>().Where(form => form != this).ToArray();
+        if (dialogs.Length == 0)
+        {
+            Close();
+            return;
+        }
         // Dialogs still open, such as a login being edited, are cancelled first, so nothing of the
-        // session stays on screen.
-        foreach (var form in Application.OpenForms.Cast<Form>().Where(form => form != this).ToArray())
-            form.Close();
-        Close();
+        // session stays on screen. Under Mono a main window closed inside a dialog's message loop
+        // does not end Application.Run, so this window closes on a timer tick, after those loops.
+        foreach (var dialog in dialogs) dialog.Close();
+        var closeTimer = new System.Windows.Forms.Timer { Interval = 100 };
+        closeTimer.Tick += (_, _) =>
+        {
+            closeTimer.Dispose();
+            Close();
+        };
+        closeTimer.Start();
     }
 
     protected override void OnFormClosed(FormClosedEventArgs e)
