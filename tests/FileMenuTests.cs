@@ -29,6 +29,7 @@ public sealed class FileMenuTests : VaultFixture
         Assert.Equal(["Shop", "News", "forum.example"], opened.Logins.Select(login => login.DisplayName));
         Assert.Equal("a, note", opened.Logins[0].Note);
         Assert.Equal(["Shopping", "Reading"], opened.LoginCategories);
+        Assert.Equal("Shopping", opened.Logins[2].Category);
     }
 
     [Fact]

@@ -112,12 +112,13 @@ public static class RoboFormImportService
         var categories = vault.LoginCategories.ToArray();
         vault.Logins.AddRange(entries);
         // New categories are those that are not reserved and not already present, ignoring case,
-        // so Work and work add only one category.
+        // so Work and work add only one category, and each entry then takes the list's spelling.
         var createdCategories = entries.Select(entry => entry.Category)
             .Where(category => !CategoryService.IsReserved(category)
                 && !vault.LoginCategories.Contains(category, StringComparer.OrdinalIgnoreCase))
             .Distinct(StringComparer.OrdinalIgnoreCase);
         foreach (var category in createdCategories) vault.LoginCategories.Add(category);
+        foreach (var entry in entries) entry.Category = ResolveCategory(vault, entry.Category);
 
         if (save()) return entries.Count;
 
