@@ -27,7 +27,7 @@ public static class MasterPasswordService
 
         // Five characters are rejected and six are accepted.
         if (newPassword.Length < 6)
-            throw new ArgumentException($"The master password must contain at least {6} characters.", nameof(newPassword));
+            throw new ArgumentException("The master password must contain at least 6 characters.", nameof(newPassword));
 
         // Re-authentication proves the file is still valid, but does not detect another actor's saved
         // change. The caller must still supply its last accepted revision for conflict detection.
